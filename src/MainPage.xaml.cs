@@ -15,6 +15,54 @@ namespace IEEE8021xUploader
     [ScriptableType]
     public partial class MainPage : UserControl
     {
+        #region Boilerplate Silverlight code
+        internal Grid LayoutRoot;
+        internal TextBlock txtblock_cacert;
+        internal TextBox cacertfilename;
+        internal Button CABrowseBtn;
+        internal Button CAInstallBtn;
+        internal Button CADeleteBtn;
+        internal TextBlock isCAInstalledText;
+        internal TextBlock txtblock_clientcert;
+        internal TextBox clientcertfilename;
+        internal Button ClientCertiBrowseBtn;
+        internal Button ClientCertiInstallBtn;
+        internal Button ClientCertiDeleteBtn;
+        internal TextBlock isClientCertiInstalledText;
+        internal TextBlock txtblock_keyfile;
+        internal TextBox keyfilename;
+        internal Button ClientKeyBrowseBtn;
+        internal Button ClientKeyInstallBtn;
+        internal Button ClientKeyDeleteBtn;
+        internal TextBlock isClientKeyInstalledText;
+        bool _contentLoaded;
+        [System.Diagnostics.DebuggerNonUserCode]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded) return;
+            _contentLoaded = true;
+            System.Windows.Application.LoadComponent(this, new System.Uri("/IEEE8021xUploader;component/MainPage.xaml", System.UriKind.Relative));
+            this.LayoutRoot = ((Grid)(this.FindName("LayoutRoot")));
+            this.txtblock_cacert = ((TextBlock)(this.FindName("txtblock_cacert")));
+            this.cacertfilename = ((TextBox)(this.FindName("cacertfilename")));
+            this.CABrowseBtn = ((Button)(this.FindName("CABrowseBtn")));
+            this.CAInstallBtn = ((Button)(this.FindName("CAInstallBtn")));
+            this.CADeleteBtn = ((Button)(this.FindName("CADeleteBtn")));
+            this.isCAInstalledText = ((TextBlock)(this.FindName("isCAInstalledText")));
+            this.txtblock_clientcert = ((TextBlock)(this.FindName("txtblock_clientcert")));
+            this.clientcertfilename = ((TextBox)(this.FindName("clientcertfilename")));
+            this.ClientCertiBrowseBtn = ((Button)(this.FindName("ClientCertiBrowseBtn")));
+            this.ClientCertiInstallBtn = ((Button)(this.FindName("ClientCertiInstallBtn")));
+            this.ClientCertiDeleteBtn = ((Button)(this.FindName("ClientCertiDeleteBtn")));
+            this.isClientCertiInstalledText = ((TextBlock)(this.FindName("isClientCertiInstalledText")));
+            this.txtblock_keyfile = ((TextBlock)(this.FindName("txtblock_keyfile")));
+            this.keyfilename = ((TextBox)(this.FindName("keyfilename")));
+            this.ClientKeyBrowseBtn = ((Button)(this.FindName("ClientKeyBrowseBtn")));
+            this.ClientKeyInstallBtn = ((Button)(this.FindName("ClientKeyInstallBtn")));
+            this.ClientKeyDeleteBtn = ((Button)(this.FindName("ClientKeyDeleteBtn")));
+            this.isClientKeyInstalledText = ((TextBlock)(this.FindName("isClientKeyInstalledText")));
+        }
+        #endregion
         //Browsed CA certificate file
         private Stream _fs_ca;
         //Browsed Client certificate file
