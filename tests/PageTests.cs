@@ -9,7 +9,7 @@ using Xunit;
 
 public class PageTests
 {
-    static readonly string[] Items = { "CA", "ClientCerti", "ClientKey" };
+    internal static readonly string[] Items = { "CA", "ClientCerti", "ClientKey" };
 
     internal static Plugin Start(string uri)
     {
