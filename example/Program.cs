@@ -57,6 +57,8 @@ static class Program
                 + string.Join(" ", row.Skip(i + 2).Take(3).Where(button => page.State(button) == "enabled"))
                 + " | " + page.State(row[i + 5]));
         foreach (string message in page.Messages) Console.WriteLine("Message box: " + message);
+        foreach (string error in page.Errors) Console.WriteLine("Page error: " + error);
         page.Messages.Clear();
+        page.Errors.Clear();
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
@@ -19,6 +20,18 @@ namespace SilverlightHost
         internal readonly Dispatcher Dispatcher = new Dispatcher();
         internal readonly Dictionary<string, object> Scriptable = new Dictionary<string, object>();
         internal readonly Dictionary<string, Func<object[], object>> Functions = new Dictionary<string, Func<object[], object>>();
+        Exception _fatal;
+
+        static Plugin()
+        {
+            // An exception thrown in a request's callback is caught by the task that ran it; it is
+            // routed as the plug-in routes a background thread's exception.
+            TaskScheduler.UnobservedTaskException += (sender, e) =>
+            {
+                e.SetObserved();
+                if (!Current.Raise(e.Exception.InnerException)) Current._fatal = e.Exception.InnerException;
+            };
+        }
 
         public Uri DocumentUri { get; }
         public Application App { get; private set; }
@@ -84,7 +97,9 @@ namespace SilverlightHost
             int ran = 0;
             for (DateTime end = DateTime.Now.AddMilliseconds(milliseconds); DateTime.Now < end && until?.Invoke() != true;)
             {
+                if (_fatal != null) ExceptionDispatchInfo.Throw(_fatal);
                 if (Dispatcher.Queue.TryTake(out Action work, 50)) { Guard(work); ran++; }
+                else GC.Collect(); // so that a callback's unobserved exception surfaces soon
             }
             return ran;
         }
@@ -92,7 +107,7 @@ namespace SilverlightHost
         void Guard(Action work)
         {
             try { work(); }
-            catch (Exception e) when (!Raise(e)) { throw; }
+            catch (Exception e) when (Raise(e)) { }
         }
 
         /// <summary>Raises Application.UnhandledException; the plug-in stops where no handler marks it handled.</summary>
