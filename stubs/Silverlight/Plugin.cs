@@ -3,7 +3,6 @@
 // defines the page's script functions and calls the control's scriptable members.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
@@ -20,6 +19,7 @@ namespace SilverlightHost
         internal readonly Dispatcher Dispatcher = new Dispatcher();
         internal readonly Dictionary<string, object> Scriptable = new Dictionary<string, object>();
         internal readonly Dictionary<string, Func<object[], object>> Functions = new Dictionary<string, Func<object[], object>>();
+        Application _app;
         Exception _fatal;
 
         static Plugin()
@@ -34,7 +34,6 @@ namespace SilverlightHost
         }
 
         public Uri DocumentUri { get; }
-        public Application App { get; private set; }
         /// <summary>Answers the file dialog: given its filter, a path, or null for Cancel.</summary>
         public Func<string, string> ChooseFile { get; set; }
         /// <summary>What MessageBox.Show showed.</summary>
@@ -49,13 +48,9 @@ namespace SilverlightHost
             Deployment.Current = new Deployment();
         }
 
-        public Application Start(Func<Application> create)
-        {
-            Guard(() => { App = create(); App.OnStartup(); });
-            return App;
-        }
+        public void Start(Func<Application> create) => Guard(() => { _app = create(); _app.OnStartup(); });
 
-        FrameworkElement Root => (FrameworkElement)App.RootVisual;
+        FrameworkElement Root => (FrameworkElement)_app.RootVisual;
 
         /// <summary>The x:Names of the root visual, in the order of its XAML.</summary>
         public IEnumerable<string> Names => Root.Names.Keys;
@@ -87,8 +82,7 @@ namespace SilverlightHost
             MethodInfo method = target.GetType().GetMethod(member);
             if (method?.GetCustomAttribute<ScriptableMemberAttribute>() == null)
                 throw new InvalidOperationException(member + " is not scriptable");
-            try { return method.Invoke(target, args); }
-            catch (TargetInvocationException e) { ExceptionDispatchInfo.Throw(e.InnerException); throw; }
+            return method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
         }
 
         /// <summary>Runs queued UI work for about that long, or until the condition holds; returns how much ran.</summary>
@@ -114,7 +108,7 @@ namespace SilverlightHost
         bool Raise(Exception e)
         {
             var args = new ApplicationUnhandledExceptionEventArgs(e, false);
-            App?.OnUnhandledException(args);
+            _app?.OnUnhandledException(args);
             return args.Handled;
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's System.Windows types that the uploader calls; the XAML loader reads
 // the embedded XAML and builds the stand-in elements from it.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
@@ -81,7 +82,7 @@ namespace System.Windows
 
     public class FrameworkElement : UIElement
     {
-        internal readonly Collections.Generic.Dictionary<string, object> Names = new Collections.Generic.Dictionary<string, object>();
+        internal readonly Dictionary<string, object> Names = new Dictionary<string, object>();
         public object FindName(string name) => Names.TryGetValue(name, out object found) ? found : null;
     }
 
