@@ -42,7 +42,7 @@ public sealed class Device
             catch (HttpListenerException) { return; }
             string reply = "";
             try { reply = Answer(context); }
-            catch (Exception e) when (!(e is HttpListenerException))
+            catch (Exception)
             {
                 context.Response.StatusCode = 400;
                 Console.WriteLine("Device: 400 for a body it can't read");
