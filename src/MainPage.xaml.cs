@@ -206,9 +206,8 @@ namespace IEEE8021xUploader
                 }
                 else
                 {
-                    StreamReader reader = new StreamReader(_fs_ca);
-                    // ReadToEnd consumes the whole stream, so this loop body runs at most once.
-                    while (reader.EndOfStream != true)
+                    // Closing the reader closes the file; an empty file gives an empty string.
+                    using (StreamReader reader = new StreamReader(_fs_ca))
                         _caDataStr = reader.ReadToEnd();
                 }
             }
@@ -230,8 +229,7 @@ namespace IEEE8021xUploader
                 }
                 else
                 {
-                    StreamReader reader = new StreamReader(_fs_clientcerti);
-                    while (reader.EndOfStream != true)
+                    using (StreamReader reader = new StreamReader(_fs_clientcerti))
                         _clientCertiDataStr = reader.ReadToEnd();
                 }
             }
@@ -253,8 +251,7 @@ namespace IEEE8021xUploader
                 }
                 else
                 {
-                    StreamReader reader = new StreamReader(_fs_clientKey);
-                    while (reader.EndOfStream != true)
+                    using (StreamReader reader = new StreamReader(_fs_clientKey))
                         _ClientKeyDataStr = reader.ReadToEnd();
                 }
             }
