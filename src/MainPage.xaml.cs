@@ -343,8 +343,8 @@ namespace IEEE8021xUploader
         }
 
         /// <summary>
-        /// The body is kept in a shared field and read later on the request stream callback, so a
-        /// second click before that callback runs replaces the body of the first request.
+        /// The body is taken from the shared field when the request starts, so a second click
+        /// before the request stream callback runs doesn't change the body of the first request.
         /// </summary>
         private void DoRequest()
         {
@@ -355,17 +355,18 @@ namespace IEEE8021xUploader
 
             // Silverlight only allows asynchronous HTTP, so the body is written in the callback
             // once the request stream is ready.
+            string body = msg;
             IAsyncResult r = (IAsyncResult)req.BeginGetRequestStream(
-                new AsyncCallback(BeginRequestStreamCallback), req);
+                new AsyncCallback(asyncResult => BeginRequestStreamCallback(asyncResult, body)), req);
         }
 
-        private void BeginRequestStreamCallback(IAsyncResult asyncResult)
+        private void BeginRequestStreamCallback(IAsyncResult asyncResult, string body)
         {
             HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
             Stream postStream = request.EndGetRequestStream(asyncResult);
 
             // UTF-8 matches the charset declared in the content type.
-            string s = msg;
+            string s = body;
             byte[] byteArray = Encoding.UTF8.GetBytes(s);
             postStream.Write(byteArray, 0, byteArray.Length);
             postStream.Close();
@@ -383,10 +384,10 @@ namespace IEEE8021xUploader
             // The response body is not read; any response that completes is treated as success.
             stream.Close();
             response.Close();
-            msg = "";
             // Page script can only be called from the UI thread, hence the dispatcher.
             Dispatcher.BeginInvoke(() =>
             {
+                msg = "";
                 // Blocks the UI thread for a second before the page is told to refresh;
                 // OnSuccessInstall is called after Delete as well as Install.
                 Thread.Sleep(1000);
