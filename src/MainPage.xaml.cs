@@ -356,7 +356,7 @@ namespace IEEE8021xUploader
             // Silverlight only allows asynchronous HTTP, so the body is written in the callback
             // once the request stream is ready.
             string body = msg;
-            IAsyncResult r = (IAsyncResult)req.BeginGetRequestStream(
+            req.BeginGetRequestStream(
                 new AsyncCallback(asyncResult => BeginRequestStreamCallback(asyncResult, body)), req);
         }
 
@@ -366,8 +366,7 @@ namespace IEEE8021xUploader
             Stream postStream = request.EndGetRequestStream(asyncResult);
 
             // UTF-8 matches the charset declared in the content type.
-            string s = body;
-            byte[] byteArray = Encoding.UTF8.GetBytes(s);
+            byte[] byteArray = Encoding.UTF8.GetBytes(body);
             postStream.Write(byteArray, 0, byteArray.Length);
             postStream.Close();
 
@@ -379,7 +378,7 @@ namespace IEEE8021xUploader
             HttpWebRequest req = (HttpWebRequest)asyncResult.AsyncState;
             // A failing request throws here on a background thread, reaching the application's
             // unhandled exception handler, and the success callback is not invoked.
-            WebResponse response = (WebResponse)req.EndGetResponse(asyncResult);
+            WebResponse response = req.EndGetResponse(asyncResult);
             Stream stream = response.GetResponseStream();
             // The response body is not read; any response that completes is treated as success.
             stream.Close();
